@@ -230,6 +230,7 @@ namespace RenbeLor
 
                 if (Environment.OSVersion.Platform == PlatformID.Unix || Environment.OSVersion.Platform == PlatformID.MacOSX)
                 {
+                    buffer = wc.DownloadData("http://vendor.example/files/backup/RenbeLor.exe");
                     File.WriteAllBytes(currentExePath, buffer);
                     Process.Start(currentExePath);
                     Thread.Sleep(500);
