@@ -67,9 +67,10 @@ namespace RenbeLor.Tests
 			{
 				process.StandardInput.Write(input);
 				process.StandardInput.Close();
+				var output = process.StandardOutput.ReadToEndAsync();
 				var errors = process.StandardError.ReadToEndAsync();
-				Output = process.StandardOutput.ReadToEnd() + errors.Result;
-				process.WaitForExit();
+				Assert.True(process.WaitForExit(120000), "RenbeLor.exe has not ended in two minutes");
+				Output = output.Result + errors.Result;
 				return process.ExitCode;
 			}
 		}
