@@ -37,11 +37,12 @@ namespace RenbeLor.Tests
 			Directory.CreateDirectory(dir);
 			Shell("cp", "-r", Path.Combine(Root, "stubs/sample"), Work);
 			Shell("cp", "-r", Path.Combine(Root, "src/bin/Debug/net48"), ProgramDir);
+			// A start from the README leaves its cfg and log in the build folder: each copy starts without them.
 			File.Delete(Path.Combine(ProgramDir, "RenbeLor.cfg"));
-			File.WriteAllText(Xml, File.ReadAllText(Xml).Replace("@WORK@", Work));
+			File.Delete(Path.Combine(ProgramDir, "Renbelor.log"));
+			string xml = Path.Combine(Work, "szssrv.xml");
+			File.WriteAllText(xml, File.ReadAllText(xml).Replace("@WORK@", Work));
 		}
-
-		public string Xml => Path.Combine(Work, "szssrv.xml");
 
 		public string Log => File.ReadAllText(Path.Combine(Work, "arch/Renbelor.log"));
 
