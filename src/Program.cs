@@ -41,8 +41,9 @@ namespace RenbeLor
 				if (arg == "/install")
 				{
 					logfile.writeLog(LogEnum.INFO, "Microsoft.Win32.TaskScheduler.dll ellenőrzése.");
+					string taskSchedulerDll = Path.Combine(Path.GetDirectoryName(selfpath), "Microsoft.Win32.TaskScheduler.dll");
 
-					if (File.Exists(@".\Microsoft.Win32.TaskScheduler.dll"))
+					if (File.Exists(taskSchedulerDll))
 					{
 						logfile.writeLog(LogEnum.INFO, "Microsoft.Win32.TaskScheduler.dll létezik minden rendben.");
 						registerRenbeLorScheduledTask(logfile);
@@ -53,7 +54,7 @@ namespace RenbeLor
 						try
 						{
 							logfile.writeLog(LogEnum.INFO, "Microsoft.Win32.TaskScheduler.dll NEM létezik. A fájl letöltése...");
-							TeldevikFileHandler.dlFile(szenv.UriTaskSchedulerDll, @".\Microsoft.Win32.TaskScheduler.dll");
+							TeldevikFileHandler.dlFile(szenv.UriTaskSchedulerDll, taskSchedulerDll);
 							logfile.writeLog(LogEnum.INFO, "Microsoft.Win32.TaskScheduler.dll - A fájl letöltése sikeres...");
 							registerRenbeLorScheduledTask(logfile);
 						}
@@ -100,139 +101,156 @@ namespace RenbeLor
 				logfile.writeLog(LogEnum.INFO, "Teldevik szolgátatások leállítása.");
 				teldevik_svc.stopTeldevikSzervices();
 
-				// A 7zip parancssori verziójának letöltése
-				logfile.writeLog(LogEnum.INFO, "7zr.exe letöltése...");
-
-				TeldevikFileHandler.dlFile(szenv.Uri7zip, szenv.RaimaArchHome + @"\7zr.exe");
-
-
-				logfile.writeLog(LogEnum.INFO, "Xml node-ok feldolgozása...");
-
-				foreach (XmlNode node in szenv.DbServiceNodes)
+				try
 				{
-					string dbname = node.Name.ToString();
-					string destination_folder;
-					if (conf.ContainsKey(dbname.ToLower()))
+					// A 7zip parancssori verziójának letöltése
+					logfile.writeLog(LogEnum.INFO, "7zr.exe letöltése...");
+
+					TeldevikFileHandler.dlFile(szenv.Uri7zip, szenv.RaimaArchHome + @"\7zr.exe");
+
+
+					logfile.writeLog(LogEnum.INFO, "Xml node-ok feldolgozása...");
+
+					foreach (XmlNode node in szenv.DbServiceNodes)
 					{
-						destination_folder = conf[dbname.ToLower()];
-					}
-					else
-					{
-						destination_folder = node.Attributes["archivepath"].Value.ToString();
-					}
-
-					if (destination_folder != "skip")
-					{
-						string regdbpath = node.Attributes["regdbpath"].Value.ToString();
-						string sourceDirSize = TeldevikFileHandler.calculateDirSize(regdbpath);
-
-						Console.ForegroundColor = ConsoleColor.Green;
-						Console.WriteLine("\t{0} - ( {1} ) | DB: {2} -> MENTES: {3}", dbname, sourceDirSize, regdbpath, destination_folder);
-						Console.ResetColor();
-						Console.WriteLine("");
-
-						logfile.writeLog(LogEnum.INFO, "\t" + dbname + "  -  " + sourceDirSize + "  | DB:  " + regdbpath + " ----> MENTES: " + destination_folder );
-
-						//Megpróbálja mindenképpen feloldanni  hálózati útvonalnak a mappát
-						string resolved_destination = TeldevikFileHandler.detectAndParseUNCPath(logfile, destination_folder);
-
-						string update_folder = null;
-
-						//Létrehozzuk a sorszámos mentéseknek mappát ha szükséges
-						try
+						string dbname = node.Name.ToString();
+						string destination_folder;
+						if (conf.ContainsKey(dbname.ToLower()))
 						{
-							update_folder = TeldevikFileHandler.createDirectoryForArchive(resolved_destination);
-
-							TeldevikFileHandler.deleteOldSaveDirs(resolved_destination, int.Parse(conf["maxSavedDirs"]));
-
-							logfile.writeLog(LogEnum.INFO, "Sorszámos mappa létrehozása - " + update_folder);
+							destination_folder = conf[dbname.ToLower()];
 						}
-						catch (Exception ex)
+						else
 						{
-							logfile.writeLog(LogEnum.HIBA, ex.Message);
+							destination_folder = node.Attributes["archivepath"].Value.ToString();
 						}
 
-						//Tömörítés
-						try
+						if (destination_folder != "skip")
 						{
-							ProcessStartInfo start = new ProcessStartInfo();
-							ProcessStartInfo start2 = new ProcessStartInfo();
+							string regdbpath = node.Attributes["regdbpath"].Value.ToString();
+							string sourceDirSize = TeldevikFileHandler.calculateDirSize(regdbpath);
 
-							start.CreateNoWindow = false;
-							start.UseShellExecute = false;
-							start.FileName = szenv.RaimaArchHome + @"\7zr.exe";
-							start.WindowStyle = ProcessWindowStyle.Hidden;
-							start.LoadUserProfile = true;
-							start.Arguments = "a -aoa \"" + update_folder + "\\database.zip\"" + " \"" + regdbpath + "\"";
+							Console.ForegroundColor = ConsoleColor.Green;
+							Console.WriteLine("\t{0} - ( {1} ) | DB: {2} -> MENTES: {3}", dbname, sourceDirSize, regdbpath, destination_folder);
+							Console.ResetColor();
+							Console.WriteLine("");
 
-							start2.CreateNoWindow = false;
-							start2.UseShellExecute = false;
-							start2.FileName = szenv.RaimaArchHome + @"\7zr.exe";
-							start2.WindowStyle = ProcessWindowStyle.Hidden;
-							start2.LoadUserProfile = true;
-							start2.Arguments = "a -aoa \"" + update_folder + "\\system.zip\"" + " \"" + szenv.DummyXmlPath + "\" " + szenv.SysPath + @"\szdblog\ ";
+							logfile.writeLog(LogEnum.INFO, "\t" + dbname + "  -  " + sourceDirSize + "  | DB:  " + regdbpath + " ----> MENTES: " + destination_folder );
 
-							foreach (string syspaths in szenv.SysFilesToCompress)
-							{
-								start2.Arguments += "\"" + syspaths + "\" ";
-							}
+							//Megpróbálja mindenképpen feloldanni  hálózati útvonalnak a mappát
+							string resolved_destination = TeldevikFileHandler.detectAndParseUNCPath(logfile, destination_folder);
 
+							string update_folder = null;
+
+							//Létrehozzuk a sorszámos mentéseknek mappát ha szükséges
 							try
 							{
-								logfile.writeLog(LogEnum.INFO, "Adatbázis  mappa zippelése: " + update_folder + "\\database.zip ");
-								using (Process process = Process.Start(start))
-								{
-									process.WaitForExit(); // Waits here for the process to exit.
-								}
+								update_folder = TeldevikFileHandler.createDirectoryForArchive(resolved_destination);
 
-								logfile.writeLog(LogEnum.INFO, "System fájlok zippélese: " + update_folder + "\\system.zip ");
-								using (Process process2 = Process.Start(start2))
-								{
-									process2.WaitForExit(); // Waits here for the process to exit.
-								}
+								TeldevikFileHandler.deleteOldSaveDirs(resolved_destination, int.Parse(conf["maxSavedDirs"]));
+
+								logfile.writeLog(LogEnum.INFO, "Sorszámos mappa létrehozása - " + update_folder);
 							}
 							catch (Exception ex)
 							{
-								logfile.writeLog(LogEnum.HIBA, "Kivétel történt a fájlok tömörítése során... " + ex.Message);
+								logfile.writeLog(LogEnum.HIBA, ex.Message);
+								if (update_folder == null)
+								{
+									continue;
+								}
+							}
 
+							//Tömörítés
+							try
+							{
+								ProcessStartInfo start = new ProcessStartInfo();
+								ProcessStartInfo start2 = new ProcessStartInfo();
+
+								start.CreateNoWindow = false;
+								start.UseShellExecute = false;
+								start.FileName = szenv.RaimaArchHome + @"\7zr.exe";
+								start.WindowStyle = ProcessWindowStyle.Hidden;
+								start.LoadUserProfile = true;
+								start.Arguments = "a -aoa \"" + update_folder + "\\database.zip\"" + " \"" + regdbpath + "\"";
+
+								start2.CreateNoWindow = false;
+								start2.UseShellExecute = false;
+								start2.FileName = szenv.RaimaArchHome + @"\7zr.exe";
+								start2.WindowStyle = ProcessWindowStyle.Hidden;
+								start2.LoadUserProfile = true;
+								start2.Arguments = "a -aoa \"" + update_folder + "\\system.zip\"" + " \"" + szenv.DummyXmlPath + "\" \"" + Path.Combine(szenv.SysPath, "szdblog") + "\" ";
+
+								foreach (string syspaths in szenv.SysFilesToCompress)
+								{
+									start2.Arguments += "\"" + syspaths + "\" ";
+								}
+
+								try
+								{
+									logfile.writeLog(LogEnum.INFO, "Adatbázis  mappa zippelése: " + update_folder + "\\database.zip ");
+									using (Process process = Process.Start(start))
+									{
+										process.WaitForExit(); // Waits here for the process to exit.
+										if (process.ExitCode != 0)
+										{
+											logfile.writeLog(LogEnum.HIBA, "A 7zr.exe hibával lépett ki (kilépési kód: " + process.ExitCode + "): " + update_folder + "\\database.zip");
+										}
+									}
+
+									logfile.writeLog(LogEnum.INFO, "System fájlok zippélese: " + update_folder + "\\system.zip ");
+									using (Process process2 = Process.Start(start2))
+									{
+										process2.WaitForExit(); // Waits here for the process to exit.
+										if (process2.ExitCode != 0)
+										{
+											logfile.writeLog(LogEnum.HIBA, "A 7zr.exe hibával lépett ki (kilépési kód: " + process2.ExitCode + "): " + update_folder + "\\system.zip");
+										}
+									}
+								}
+								catch (Exception ex)
+								{
+									logfile.writeLog(LogEnum.HIBA, "Kivétel történt a fájlok tömörítése során... " + ex.Message);
+
+									Console.WriteLine(ex.Message);
+									TeldevikTools.countDown("A mentési folyamat hamarosan folytatódik", 10);
+								}
+
+								try
+								{
+									logfile.writeLog(LogEnum.INFO, "Registry kulcsok exportálálsa.");
+									szenv.exportTeldevikRegKeys(update_folder);
+								}
+								catch (Exception ex)
+								{
+									logfile.writeLog(LogEnum.HIBA, "Nem sikerült a registry kulcsok exportálálsa: " + ex.Message);
+								}
+
+
+							}
+							catch(Exception ex)
+							{
 								Console.WriteLine(ex.Message);
 								TeldevikTools.countDown("A mentési folyamat hamarosan folytatódik", 10);
+								continue;
 							}
-
-							try
-							{
-								logfile.writeLog(LogEnum.INFO, "Registry kulcsok exportálálsa.");
-								szenv.exportTeldevikRegKeys(update_folder);
-							}
-							catch (Exception ex)
-							{
-								logfile.writeLog(LogEnum.HIBA, "Nem sikerült a registry kulcsok exportálálsa: " + ex.Message);
-							}
-
-
 						}
-						catch(Exception ex)
+						else
 						{
-							Console.WriteLine(ex.Message);
-							TeldevikTools.countDown("A mentési folyamat hamarosan folytatódik", 10);
-							continue;
-						}
-					}
-					else
-					{
-						Console.ForegroundColor = ConsoleColor.Green;
-						Console.WriteLine("A(z)\t" + dbname + "\t mentése kihagyva, mert a config fájlban a(z)\r\n" + dbname + "=skip\tbeállítás szerepel");
-						Console.ResetColor();
-						Console.WriteLine("");
+							Console.ForegroundColor = ConsoleColor.Green;
+							Console.WriteLine("A(z)\t" + dbname + "\t mentése kihagyva, mert a config fájlban a(z)\r\n" + dbname + "=skip\tbeállítás szerepel");
+							Console.ResetColor();
+							Console.WriteLine("");
 
-						logfile.writeLog(LogEnum.INFO, "A(z)\t" + dbname + "\t mentése kihagyva, mert a config fájlban a(z)\n" + dbname + "=skip\tbeállítás szerepel");
-						TeldevikTools.countDown("A mentési folyamat hamarosan folytatódik", 10);
+							logfile.writeLog(LogEnum.INFO, "A(z)\t" + dbname + "\t mentése kihagyva, mert a config fájlban a(z)\n" + dbname + "=skip\tbeállítás szerepel");
+							TeldevikTools.countDown("A mentési folyamat hamarosan folytatódik", 10);
+						}
 					}
 				}
+				finally
+				{
+					logfile.writeLog(LogEnum.INFO, "Teldevik szolgáltatások indítása");
 
-				logfile.writeLog(LogEnum.INFO, "Teldevik szolgáltatások indítása");
-
-				teldevik_svc.startTeldevikSzervices();
+					teldevik_svc.startTeldevikSzervices();
+				}
 
 				//Hivatalosan is leférmentettük az adatbázist, de egyenlőre csak akkor állitja le a gépet, ha a shutdownPC kulcsszó be van kapcsolva
 				bool shutdownPC = false;
@@ -347,7 +365,8 @@ namespace RenbeLor
 			catch (Exception ex)
 			{
 				// Write logs about error
-				logf.writeLog(LogEnum.INFO, "Ütemezett feladat regisztrálása nem sikerült: " + ex.Message);
+				logf.writeLog(LogEnum.HIBA, "Ütemezett feladat regisztrálása nem sikerült: " + ex.Message);
+				Console.WriteLine("Ütemezett feladat regisztrálása nem sikerült: " + ex.Message);
 			}
 		}
 

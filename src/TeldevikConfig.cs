@@ -41,8 +41,8 @@ namespace RenbeLor
                     {
                         log.writeLog(LogEnum.INFO, s);
 
-                        string[] tSettings = s.Split('=');
-                        settings.Add(tSettings[0], tSettings[1]);
+                        string[] tSettings = s.Split(new[] { '=' }, 2);
+                        settings[tSettings[0]] = tSettings[1];
                         log.writeLog(LogEnum.INFO, "Beállító kulcs neve: " + tSettings[0] + " - Érték: " + tSettings[1]);
 
                     }

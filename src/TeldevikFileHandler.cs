@@ -48,6 +48,7 @@ namespace RenbeLor
             catch (Exception e)
             {
                 _logger.writeLog(LogEnum.HIBA, "Nem sikerült létrehozni a dátumos mappát." + e.Message);
+                throw;
             }
             return Path.Combine(path, dirPath);
         }
@@ -190,6 +191,7 @@ namespace RenbeLor
                 TeldevikTools.countDown("A mentési folyamat hamarosan folytatódik", 10);
 
             }
+            wc.Dispose();
            
         }
 
@@ -300,6 +302,7 @@ namespace RenbeLor
 
 
             }
+            wc.Dispose();
 
 
 
@@ -321,7 +324,11 @@ namespace RenbeLor
 
             try
             {
-                remotePath = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Network").OpenSubKey(driveLetter).GetValue("RemotePath").ToString();
+                using (var network = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Network"))
+                using (var drive = network.OpenSubKey(driveLetter))
+                {
+                    remotePath = drive.GetValue("RemotePath").ToString();
+                }
 
             }
             catch (NullReferenceException e)

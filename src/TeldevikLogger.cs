@@ -55,7 +55,7 @@ namespace RenbeLor
 
                 using (StreamWriter sw = new StreamWriter(fs))
                 {
-                    sw.WriteLine(fullLogString);
+                    sw.Write(fullLogString);
                 }
 
             }

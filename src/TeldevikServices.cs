@@ -42,6 +42,10 @@ namespace RenbeLor
                     Console.WriteLine("  Szolgáltatás       :    {0}", scTemp.ServiceName);
                     Console.WriteLine("    Megjelenési név  :    {0}", scTemp.DisplayName);
                     Console.WriteLine("    Státusz          :    {0}", scTemp.Status);
+                    if (scTemp.Status == ServiceControllerStatus.Stopped)
+                    {
+                        continue;
+                    }
                     if (scTemp.ServiceName.Equals("szdbsrv"))
                     {
                         szdbsrvServiceArray.Add(scTemp);

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Xunit;
 
@@ -11,6 +12,8 @@ namespace RenbeLor.Tests
 		public void BackupRun_WithDefaultSettings_SavesEachDatabaseAndRestartsServices()
 		{
 			var install = new Installation();
+			string services = Path.Combine(install.Work, "services.tsv");
+			File.AppendAllText(services, "szgtw\tSZ gateway\tStopped\n");
 
 			Assert.Equal(0, install.Run(""));
 
@@ -18,7 +21,8 @@ namespace RenbeLor.Tests
 			Assert.Equal(new[] { "autoUpdate=true", "maxSavedDirs=20", "shutdownPC=false" }, File.ReadAllLines(Path.Combine(install.ProgramDir, "RenbeLor.cfg")));
 			Assert.Contains("Szolgáltatás       :    szwebsrv", output);
 			Installation.InOrder(output, "SZ web szerverszolgáltatás leállítása", "SZ adatbázis szerverszolgáltatás leállítása", "SZ adatbázis szerverszolgáltatás indítása", "SZ web szerverszolgáltatás indítása");
-			Assert.DoesNotContain("Stopped", File.ReadAllText(Path.Combine(install.Work, "services.tsv")));
+			Assert.Equal(new[] { "szdbsrv\tSZ adatbázis szerver\tRunning", "szwebsrv\tSZ web szerver\tRunning", "szgtw\tSZ gateway\tStopped" }, File.ReadAllLines(services));
+			Assert.DoesNotContain("SZ gatewayszolgáltatás indítása", output);
 			Assert.All(XDocument.Load(Path.Combine(install.Work, "arch/szssrv.xml")).Root.Element("databases").Elements(),
 				database => Assert.Equal("1111111111", database.Attribute("dbstartcheck").Value));
 			foreach (var saved in new[] { new[] { "ELSO", "ELSO/vevo.dat" }, new[] { "MASODIK", "MASODIK/szamla.dat" } })
@@ -91,6 +95,35 @@ namespace RenbeLor.Tests
 			Assert.Equal(1, install.Run(""));
 
 			Assert.Contains("calculateDirSize - A megadott könyvtár nem létezik: " + Path.Combine(install.Work, "db/MASODIK"), install.Log);
+		}
+
+		[Fact]
+		public void DatabaseWithoutArchivePath_StartsTheServicesAgainBeforeTheRunFails()
+		{
+			var install = new Installation();
+			string xml = Path.Combine(install.Work, "szssrv.xml");
+			File.WriteAllText(xml, Regex.Replace(File.ReadAllText(xml), " archivepath=\"[^\"]*MASODIK\"", ""));
+
+			Assert.NotEqual(0, install.Run(""));
+
+			Installation.InOrder(install.Output, "SZ web szerverszolgáltatás indítása", "NullReferenceException");
+			Assert.DoesNotContain("Stopped", File.ReadAllText(Path.Combine(install.Work, "services.tsv")));
+		}
+
+		[Fact]
+		public void ArchiveFolderThatCannotBeMade_SkipsItsDatabase_AndArchiverErrorsAreLogged()
+		{
+			var install = new Installation();
+			string file = Path.Combine(install.Work, "file");
+			File.WriteAllText(file, "");
+			Directory.Delete(Path.Combine(install.Work, "szdblog"), true);
+			install.Config("autoUpdate=false", "maxSavedDirs=20", "ELSO=" + Path.Combine(file, "mentes"));
+
+			Assert.Equal(0, install.Run(""));
+
+			Assert.Contains("Nem sikerült létrehozni a dátumos mappát", install.Log);
+			Assert.Single(Regex.Matches(install.Log, "Adatbázis  mappa zippelése"));
+			Assert.Contains("A 7zr.exe hibával lépett ki (kilépési kód: 1): " + Path.Combine(install.Work, "mentes/MASODIK", Installation.Today) + "\\system.zip", install.Log);
 		}
 
 		[Fact]

@@ -13,7 +13,6 @@ namespace RenbeLor.Tests
 		public void Install_RefusesWrongTimes_AndReplacesTheDailyTask()
 		{
 			var install = new Installation();
-			File.Copy(Path.Combine(install.ProgramDir, "Microsoft.Win32.TaskScheduler.dll"), Path.Combine(install.Work, "Microsoft.Win32.TaskScheduler.dll"));
 			string task = Path.Combine(install.Work, "Tasks", TaskName);
 			Directory.CreateDirectory(Path.GetDirectoryName(task));
 			File.WriteAllText(task, "Name=old");
@@ -42,10 +41,12 @@ namespace RenbeLor.Tests
 		public void Install_WithoutTheDll_DownloadsIt()
 		{
 			var install = new Installation();
+			string dll = Path.Combine(install.ProgramDir, "Microsoft.Win32.TaskScheduler.dll");
+			File.Delete(dll);
 
 			Assert.Equal(0, install.Run("23:05\n", "/install"));
 
-			Assert.True(File.Exists(Path.Combine(install.Work, "Microsoft.Win32.TaskScheduler.dll")));
+			Assert.True(File.Exists(dll));
 			Assert.Contains("Microsoft.Win32.TaskScheduler.dll - A fájl letöltése sikeres", install.Log);
 			Assert.True(File.Exists(Path.Combine(install.Work, "Tasks", TaskName)));
 		}
