@@ -82,13 +82,13 @@ namespace RenbeLor
             {
                 Console.WriteLine("calculateDirSize - A megadott könyvtár nem létezik: " + path);
                 _logger.writeLog(LogEnum.HIBA, "calculateDirSize - A megadott könyvtár nem létezik: " + path);
-                Environment.Exit(1);
+                Environment.Exit((int)ExitCodes.DIRECTORY_NOT_FOUND);
             }
             catch (Exception e)
             {
                 Console.WriteLine("Hiba történt a metódus futtatása során: calculateDirSize /r/n " + e.Message);
                 _logger.writeLog(LogEnum.HIBA, "Hiba történt a metódus futtatása során: calculateDirSize /r/n " + e.Message);
-                Environment.Exit(2);
+                Environment.Exit((int)ExitCodes.OTHER_EXCETION);
             }
 
 
