@@ -113,7 +113,7 @@ namespace RenbeLor
 
 					foreach (XmlNode node in szenv.DbServiceNodes)
 					{
-						string dbname = node.Name.ToString();
+						string dbname = node.Name;
 						string destination_folder;
 						if (conf.ContainsKey(dbname.ToLower()))
 						{
@@ -121,12 +121,12 @@ namespace RenbeLor
 						}
 						else
 						{
-							destination_folder = node.Attributes["archivepath"].Value.ToString();
+							destination_folder = node.Attributes["archivepath"].Value;
 						}
 
 						if (destination_folder != "skip")
 						{
-							string regdbpath = node.Attributes["regdbpath"].Value.ToString();
+							string regdbpath = node.Attributes["regdbpath"].Value;
 							string sourceDirSize = TeldevikFileHandler.calculateDirSize(regdbpath);
 
 							Console.ForegroundColor = ConsoleColor.Green;

@@ -60,7 +60,7 @@ namespace RenbeLor
                     foreach (KeyValuePair<string, string> s in defaultSettings)
                     {
                         log.writeLog(LogEnum.INFO, "Beállító kulcs neve: " + s.Key + " - Érték: " + s.Value);
-                        sw.WriteLine((s.Key + "=" + s.Value));
+                        sw.WriteLine(s.Key + "=" + s.Value);
                         settings.Add(s.Key, s.Value);
                     }
                 }

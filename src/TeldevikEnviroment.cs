@@ -93,13 +93,13 @@ namespace RenbeLor
 
             XmlNode szsslvNode = szssrvXmlDoc.SelectSingleNode("serverparams").SelectSingleNode("szssrv");
 
-            raimaArchHome = szsslvNode.Attributes["archivehome"].Value.ToString();
+            raimaArchHome = szsslvNode.Attributes["archivehome"].Value;
             
          
 
 
 
-            raimaDbHome = szsslvNode.Attributes["dbhome"].Value.ToString();
+            raimaDbHome = szsslvNode.Attributes["dbhome"].Value;
 
             dbServiceNodes = szssrvXmlDoc.SelectNodes("//*[@dbstartcheck]");
 
@@ -110,7 +110,7 @@ namespace RenbeLor
 
             foreach (XmlNode node in dbServiceNodes)
             {
-                var nodeName = node.Name.ToString();
+                var nodeName = node.Name;
                 szssrvXmlDoc.SelectSingleNode("serverparams/databases/" + nodeName).Attributes["dbstartcheck"].Value = dbStartCheckTrueValue;
             }
 

@@ -29,7 +29,7 @@ namespace RenbeLor
 
             int i = 0;
             string dirDate = DateTime.Now.ToString("yyyyMMdd");
-            string dirPath = dirDate.ToString();
+            string dirPath = dirDate;
            
 
             while (Directory.Exists(Path.Combine(path, dirPath)))
@@ -318,7 +318,7 @@ namespace RenbeLor
             
 
 
-            var remotePath = (string)null;
+            string remotePath = null;
 
             _logger.writeLog(LogEnum.INFO, "UNC elérési út ellenőrzése");
 
