@@ -128,15 +128,7 @@ namespace RenbeLor
                     {
                         if (di[j].CreationTimeUtc > di[j + 1].CreationTimeUtc)
                         {
-                            ref DirectoryInfo top = ref di[j + 1];
-                            ref DirectoryInfo wrk = ref di[j];
-
-                            var tmpDir = di[j];
-                            var tmpDir2 = di[j + 1];
-
-
-                            top = tmpDir;
-                            wrk = tmpDir2;
+                            (di[j], di[j + 1]) = (di[j + 1], di[j]);
 
                             swapped = true;
                         }
