@@ -24,10 +24,10 @@ namespace RenbeLor
             TeldevikLogger log = new TeldevikLogger(Path.GetDirectoryName(currentExePath));
 
             string currentExeFolder = Path.GetDirectoryName(currentExePath);
-            string currentExeName = Path.GetFileNameWithoutExtension(currentExePath) + ".cfg";
+            string cfgFileName = Path.GetFileNameWithoutExtension(currentExePath) + ".cfg";
 
 
-            string cfgFullPath = Path.Combine(currentExeFolder, currentExeName);
+            string cfgFullPath = Path.Combine(currentExeFolder, cfgFileName);
 
             log.writeLog(LogEnum.INFO, "-------------------Config fájl vizsgálata-------------------");
 

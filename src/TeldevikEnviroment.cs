@@ -91,15 +91,15 @@ namespace RenbeLor
             szssrvXmlDoc.Load(szssrvXmlPath);
 
 
-            XmlNode szsslvNode = szssrvXmlDoc.SelectSingleNode("serverparams").SelectSingleNode("szssrv");
+            XmlNode szssrvNode = szssrvXmlDoc.SelectSingleNode("serverparams").SelectSingleNode("szssrv");
 
-            raimaArchHome = szsslvNode.Attributes["archivehome"].Value;
+            raimaArchHome = szssrvNode.Attributes["archivehome"].Value;
             
          
 
 
 
-            raimaDbHome = szsslvNode.Attributes["dbhome"].Value;
+            raimaDbHome = szssrvNode.Attributes["dbhome"].Value;
 
             dbServiceNodes = szssrvXmlDoc.SelectNodes("//*[@dbstartcheck]");
 
